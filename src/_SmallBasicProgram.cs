@@ -400,9 +400,10 @@ internal sealed class _SmallBasicProgram
         i = 1;
         while (Primitive.ConvertToBoolean((i <= 4)))
         {
-            // Entries 1 to 4 are (i-1)^2, giving 0, 1, 4, 9. Entries 0, 5 and 6 then copy entries
-            // 4, 1 and 2 (9, 0, 1), so an index shifted by -1 or +2 still reads a defined value.
-            wallcalcarray = Primitive.SetArrayValue(Math.Power(i - 1, 2), wallcalcarray, i);
+            // Entries 1 to 4 are 2^(i-1), giving 1, 2, 4, 8: the wall bits of North, East, South
+            // and West. Entries 0, 5 and 6 then copy entries 4, 1 and 2 (8, 1, 2), so an index
+            // shifted by -1 or +2 still reads a defined value.
+            wallcalcarray = Primitive.SetArrayValue(Math.Power(2, i - 1), wallcalcarray, i);
             i += 1;
         }
         wallcalcarray = Primitive.SetArrayValue(Primitive.GetArrayValue(wallcalcarray, 0 + 4), wallcalcarray, 0);
@@ -1545,7 +1546,7 @@ internal sealed class _SmallBasicProgram
 
         // Front, right and left walls read wallcalcarray at base indexes 1, 2 and 4, each shifted
         // by the bearing offset. Facing East (offset 1), a front wall alone reads index 2, giving
-        // 1.
+        // 2.
         if (Primitive.ConvertToBoolean((fwall1 == "True")))
         {
             if (Primitive.ConvertToBoolean((lwall1 == "True")))
@@ -1570,7 +1571,7 @@ internal sealed class _SmallBasicProgram
                 {
                     walltotal =
                         Primitive.GetArrayValue(wallcalcarray, 1 + differencewallcalc) + 
-                        Primitive.GetArrayValue(wallcalcarray, 4 + differencewallcalc);
+                        Primitive.GetArrayValue(wallcalcarray, 2 + differencewallcalc);
                 }
                 else
                 {
@@ -1613,9 +1614,8 @@ internal sealed class _SmallBasicProgram
 
     internal static void wallcalculation()
     {
-        // The layout is read from slot x*3-1, the same slot victimoperation and victimmapping use
-        // for the victim flag.
-        currentwalllayout = Primitive.GetArrayValue(Primitive.GetArrayValue(maparray, currenty), currentx * 3 - 1);
+        // The layout is read from slot x*3-2, where wallarraycalculation stores the wall digit.
+        currentwalllayout = Primitive.GetArrayValue(Primitive.GetArrayValue(maparray, currenty), currentx * 3 - 2);
         hexvalue = currentwalllayout;
         hextodec();
         currentwalllayout = decvalue;
@@ -1665,6 +1665,7 @@ internal sealed class _SmallBasicProgram
                     if (Primitive.ConvertToBoolean((wallcount - 2 >= 0)))
                     {
                         eastwall = "True";
+                        wallcount -= 2;
                         if (Primitive.ConvertToBoolean((wallcount - 1 >= 0)))
                         {
                             northwall = "True";
@@ -1870,9 +1871,9 @@ internal sealed class _SmallBasicProgram
                 }
                 else
                 {
-                    fronttilefrequency = Primitive.GetArrayValue(Primitive.GetArrayValue(maparray, currenty - 1), currentx * 3);
-                    righttilefrequency = Primitive.GetArrayValue(Primitive.GetArrayValue(maparray, currenty), (currentx - 1) * 3);
-                    lefttilefrequency = Primitive.GetArrayValue(Primitive.GetArrayValue(maparray, currenty), (currentx + 1) * 3);
+                    fronttilefrequency = Primitive.GetArrayValue(Primitive.GetArrayValue(maparray, currenty), (currentx - 1) * 3);
+                    righttilefrequency = Primitive.GetArrayValue(Primitive.GetArrayValue(maparray, currenty - 1), currentx * 3);
+                    lefttilefrequency = Primitive.GetArrayValue(Primitive.GetArrayValue(maparray, currenty + 1), currentx * 3);
                 }
             }
             
@@ -1886,7 +1887,7 @@ internal sealed class _SmallBasicProgram
         // handled by the two blocks below.
         if (Primitive.ConvertToBoolean(Primitive.op_And((Primitive.GetArrayValue(tilefrequency, 1) != Primitive.GetArrayValue(tilefrequency, 2)), (Primitive.GetArrayValue(tilefrequency, 2) != Primitive.GetArrayValue(tilefrequency, 3)))))
         {
-            if (Primitive.ConvertToBoolean((Primitive.GetArrayValue(tilefrequency, 1) < Primitive.GetArrayValue(tilefrequency, 2) < Primitive.GetArrayValue(tilefrequency, 3))))
+            if (Primitive.ConvertToBoolean(Primitive.op_And((Primitive.GetArrayValue(tilefrequency, 1) < Primitive.GetArrayValue(tilefrequency, 2)), (Primitive.GetArrayValue(tilefrequency, 2) < Primitive.GetArrayValue(tilefrequency, 3)))))
             {
                 i = 1;
                 while (Primitive.ConvertToBoolean((i <= 3)))
@@ -1894,27 +1895,27 @@ internal sealed class _SmallBasicProgram
                     movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, i), movementpriority, i);
                     i += 1;
                 }
-            } else if (Primitive.ConvertToBoolean((Primitive.GetArrayValue(tilefrequency, 1) < Primitive.GetArrayValue(tilefrequency, 3) < Primitive.GetArrayValue(tilefrequency, 2))))
+            } else if (Primitive.ConvertToBoolean(Primitive.op_And((Primitive.GetArrayValue(tilefrequency, 1) < Primitive.GetArrayValue(tilefrequency, 3)), (Primitive.GetArrayValue(tilefrequency, 3) < Primitive.GetArrayValue(tilefrequency, 2)))))
             {
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 1), movementpriority, 1);
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 3), movementpriority, 2);
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 2), movementpriority, 3);
-            } else if (Primitive.ConvertToBoolean((Primitive.GetArrayValue(tilefrequency, 2) < Primitive.GetArrayValue(tilefrequency, 1) < Primitive.GetArrayValue(tilefrequency, 3))))
+            } else if (Primitive.ConvertToBoolean(Primitive.op_And((Primitive.GetArrayValue(tilefrequency, 2) < Primitive.GetArrayValue(tilefrequency, 1)), (Primitive.GetArrayValue(tilefrequency, 1) < Primitive.GetArrayValue(tilefrequency, 3)))))
             {
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 2), movementpriority, 1);
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 1), movementpriority, 2);
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 3), movementpriority, 3);
-            } else if (Primitive.ConvertToBoolean((Primitive.GetArrayValue(tilefrequency, 2) < Primitive.GetArrayValue(tilefrequency, 3) < Primitive.GetArrayValue(tilefrequency, 1))))
+            } else if (Primitive.ConvertToBoolean(Primitive.op_And((Primitive.GetArrayValue(tilefrequency, 2) < Primitive.GetArrayValue(tilefrequency, 3)), (Primitive.GetArrayValue(tilefrequency, 3) < Primitive.GetArrayValue(tilefrequency, 1)))))
             {
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 2), movementpriority, 1);
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 3), movementpriority, 2);
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 1), movementpriority, 3);
-            } else if (Primitive.ConvertToBoolean((Primitive.GetArrayValue(tilefrequency, 3) < Primitive.GetArrayValue(tilefrequency, 1) < Primitive.GetArrayValue(tilefrequency, 2))))
+            } else if (Primitive.ConvertToBoolean(Primitive.op_And((Primitive.GetArrayValue(tilefrequency, 3) < Primitive.GetArrayValue(tilefrequency, 1)), (Primitive.GetArrayValue(tilefrequency, 1) < Primitive.GetArrayValue(tilefrequency, 2)))))
             {
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 3), movementpriority, 1);
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 1), movementpriority, 2);
                 movementpriority = Primitive.SetArrayValue(Primitive.GetArrayValue(tilefrequency, 2), movementpriority, 3);
-            } else if (Primitive.ConvertToBoolean((Primitive.GetArrayValue(tilefrequency, 3) < Primitive.GetArrayValue(tilefrequency, 2) < Primitive.GetArrayValue(tilefrequency, 1))))
+            } else if (Primitive.ConvertToBoolean(Primitive.op_And((Primitive.GetArrayValue(tilefrequency, 3) < Primitive.GetArrayValue(tilefrequency, 2)), (Primitive.GetArrayValue(tilefrequency, 2) < Primitive.GetArrayValue(tilefrequency, 1)))))
             {
                 i = 1;
                 while (Primitive.ConvertToBoolean((i <= 3)))
@@ -1988,9 +1989,9 @@ internal sealed class _SmallBasicProgram
     {
         i = 1;
         leaveth = "False";
-        // The loop walks movementpriority from slot 1. It leaves when a possible move has been
+        // The loop walks movementpriority slots 1 to 3. It leaves when a possible move has been
         // made, and each slot is matched against the front, right and left counts in that order.
-        while (Primitive.ConvertToBoolean(Primitive.op_Or((leaveth == "False"), (i > 3))))
+        while (Primitive.ConvertToBoolean(Primitive.op_And((leaveth == "False"), (i <= 3))))
         {
             if (Primitive.ConvertToBoolean((Primitive.GetArrayValue(movementpriority, i) == fronttilefrequency)))
             {
@@ -2043,29 +2044,30 @@ internal sealed class _SmallBasicProgram
         {
         } else if (Primitive.ConvertToBoolean((hexvalue == "A")))
         {
-            hexvalue = 11;
+            hexvalue = 10;
         } else if (Primitive.ConvertToBoolean((hexvalue == "B")))
         {
-            hexvalue = 12;
+            hexvalue = 11;
         } else if (Primitive.ConvertToBoolean((hexvalue == "C")))
         {
-            hexvalue = 13;
+            hexvalue = 12;
         } else if (Primitive.ConvertToBoolean((hexvalue == "D")))
         {
-            hexvalue = 14;
+            hexvalue = 13;
         } else if (Primitive.ConvertToBoolean((hexvalue == "E")))
         {
-            hexvalue = 15;
+            hexvalue = 14;
         } else if (Primitive.ConvertToBoolean((hexvalue == "F")))
         {
-            hexvalue = 16;
+            hexvalue = 15;
         }
 
+        decvalue = hexvalue - Math.Remainder(hexvalue, 10);
         hexvalue = 
             Math.Remainder(
                 hexvalue
                     , 10);
-        decvalue = 
+        decvalue += 
             Text.GetSubText(
                 decstring
                     , hexvalue + 1

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Microsoft.SmallBasic.Library;
 using Xunit;
 using static Robot;
@@ -63,5 +64,52 @@ public class RuleTests
 
         Assert.Equal(new[] { Drop, DropperStop }, Lines().Skip(before));
         Assert.Equal("0", Field("pelletcounter").ToString());
+    }
+
+    [Fact]
+    public void MapStoresTheSensedWallsAsCompassWallsAndReadsThemBack()
+    {
+        Run("i2c 1 21 2050\n");
+        Set("truebearing", "North");
+
+        // Front and right: north and east (3). Left and right: west and east (10, hex A).
+        Assert.Equal("True True False False", MapWalls("True", "True", "False"));
+        Assert.Equal("False True False True", MapWalls("False", "True", "True"));
+    }
+
+    private static string MapWalls(string front, string right, string left)
+    {
+        Set("fwall1", front);
+        Set("rwall1", right);
+        Set("lwall1", left);
+        _SmallBasicProgram.wallorientationcalculation();
+        _SmallBasicProgram.wallarraycalculation();
+        _SmallBasicProgram.wallcalculation();
+        return $"{Field("northwall")} {Field("eastwall")} {Field("southwall")} {Field("westwall")}";
+    }
+
+    [Fact]
+    public void MovesAreRankedByTheNeighboursVisitsAndTheChoiceEndsWithNoOpenMove()
+    {
+        Run("i2c 1 21 2050\n");
+        // Facing West from 13,13: the front tile is 12,13, the right 13,12 and the left 13,14.
+        Primitive map = Field("maparray");
+        map = Primitive.SetArrayValue(Primitive.SetArrayValue(3, "", 36), map, 13);
+        map = Primitive.SetArrayValue(Primitive.SetArrayValue(1, "", 39), map, 12);
+        map = Primitive.SetArrayValue(Primitive.SetArrayValue(2, "", 39), map, 14);
+        Set("maparray", map);
+        Set("truebearing", "West");
+
+        _SmallBasicProgram.adjacenttilefrequencycalculation();
+        Assert.Equal("3 1 2", $"{Field("fronttilefrequency")} {Field("righttilefrequency")} {Field("lefttilefrequency")}");
+
+        Primitive visits = Primitive.SetArrayValue(2, Primitive.SetArrayValue(1, Primitive.SetArrayValue(3, "", 1), 2), 3);
+        Set("tilefrequency", visits);
+        _SmallBasicProgram.prioritycalculation();
+        Assert.Equal("1 2 3", string.Join(" ", Enumerable.Range(1, 3).Select(i => Primitive.GetArrayValue(Field("movementpriority"), i))));
+
+        var choice = new Thread(_SmallBasicProgram.preferentialfollow) { IsBackground = true };
+        choice.Start();
+        Assert.True(choice.Join(5000), "preferentialfollow never ends");
     }
 }
