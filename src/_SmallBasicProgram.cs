@@ -1044,22 +1044,22 @@ internal sealed class _SmallBasicProgram
         // 255 minus each byte of the magnitude.
         if (Primitive.ConvertToBoolean((mrotate > 0)))
         {
-            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / ((Primitive)0x00ffffff + (Primitive)1)), i2cmotwritedata, 4);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x00ffffff + (Primitive)1));
-            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / ((Primitive)0x0000ffff + (Primitive)1)), i2cmotwritedata, 3);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x0000ffff + (Primitive)1));
-            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / ((Primitive)0x000000ff + (Primitive)1)), i2cmotwritedata, 2);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x000000ff + (Primitive)1));
+            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / (0x00ffffff + 1)), i2cmotwritedata, 4);
+            mrotate -= Math.Floor(mrotate / (0x00ffffff + 1));
+            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / (0x0000ffff + 1)), i2cmotwritedata, 3);
+            mrotate -= Math.Floor(mrotate / (0x0000ffff + 1));
+            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / (0x000000ff + 1)), i2cmotwritedata, 2);
+            mrotate -= Math.Floor(mrotate / (0x000000ff + 1));
             i2cmotwritedata = Primitive.SetArrayValue(mrotate, i2cmotwritedata, 1);
         } else
         {
             mrotate = 0 - mrotate;
-            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / ((Primitive)0x00ffffff + (Primitive)1)), i2cmotwritedata, 4);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x00ffffff + (Primitive)1));
-            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / ((Primitive)0x0000ffff + (Primitive)1)), i2cmotwritedata, 3);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x0000ffff + (Primitive)1));
-            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / ((Primitive)0x000000ff + (Primitive)1)), i2cmotwritedata, 2);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x000000ff + (Primitive)1));
+            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / (0x00ffffff + 1)), i2cmotwritedata, 4);
+            mrotate -= Math.Floor(mrotate / (0x00ffffff + 1));
+            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / (0x0000ffff + 1)), i2cmotwritedata, 3);
+            mrotate -= Math.Floor(mrotate / (0x0000ffff + 1));
+            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / (0x000000ff + 1)), i2cmotwritedata, 2);
+            mrotate -= Math.Floor(mrotate / (0x000000ff + 1));
             i2cmotwritedata = Primitive.SetArrayValue(255 - mrotate, i2cmotwritedata, 1);
         }
 
@@ -1100,22 +1100,22 @@ internal sealed class _SmallBasicProgram
         mrotate = m2rotate;
         if (Primitive.ConvertToBoolean((mrotate > 0)))
         {
-            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / ((Primitive)0x00ffffff + (Primitive)1)), i2cmotwritedata, 4);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x00ffffff + (Primitive)1));
-            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / ((Primitive)0x0000ffff + (Primitive)1)), i2cmotwritedata, 3);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x0000ffff + (Primitive)1));
-            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / ((Primitive)0x000000ff + (Primitive)1)), i2cmotwritedata, 2);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x000000ff + (Primitive)1));
+            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / (0x00ffffff + 1)), i2cmotwritedata, 4);
+            mrotate -= Math.Floor(mrotate / (0x00ffffff + 1));
+            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / (0x0000ffff + 1)), i2cmotwritedata, 3);
+            mrotate -= Math.Floor(mrotate / (0x0000ffff + 1));
+            i2cmotwritedata = Primitive.SetArrayValue(Math.Floor(mrotate / (0x000000ff + 1)), i2cmotwritedata, 2);
+            mrotate -= Math.Floor(mrotate / (0x000000ff + 1));
             i2cmotwritedata = Primitive.SetArrayValue(mrotate, i2cmotwritedata, 1);
         } else
         {
             mrotate = 0 - mrotate;
-            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / ((Primitive)0x00ffffff + (Primitive)1)), i2cmotwritedata, 4);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x00ffffff + (Primitive)1));
-            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / ((Primitive)0x0000ffff + (Primitive)1)), i2cmotwritedata, 3);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x0000ffff + (Primitive)1));
-            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / ((Primitive)0x000000ff + (Primitive)1)), i2cmotwritedata, 2);
-            mrotate -= Math.Floor(mrotate / ((Primitive)0x000000ff + (Primitive)1));
+            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / (0x00ffffff + 1)), i2cmotwritedata, 4);
+            mrotate -= Math.Floor(mrotate / (0x00ffffff + 1));
+            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / (0x0000ffff + 1)), i2cmotwritedata, 3);
+            mrotate -= Math.Floor(mrotate / (0x0000ffff + 1));
+            i2cmotwritedata = Primitive.SetArrayValue(255 - Math.Floor(mrotate / (0x000000ff + 1)), i2cmotwritedata, 2);
+            mrotate -= Math.Floor(mrotate / (0x000000ff + 1));
             i2cmotwritedata = Primitive.SetArrayValue(255 - mrotate, i2cmotwritedata, 1);
         }
 
