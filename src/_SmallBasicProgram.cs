@@ -362,7 +362,7 @@ internal sealed class _SmallBasicProgram
 
         // Port 4 is set to mode 4, and three raw values are read as red, green and blue at indexes
         // 0 to 2.
-        SmallBasicEV3Extension.Sensor.SetMode(2, 0);
+        SmallBasicEV3Extension.Sensor.SetMode(tofport, 0);
         SmallBasicEV3Extension.Sensor.SetMode(4, 4);
 
         read = SmallBasicEV3Extension.Sensor.ReadRaw(4, 3);
