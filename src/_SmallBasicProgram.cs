@@ -709,7 +709,7 @@ internal sealed class _SmallBasicProgram
     internal static void rightmove()
     {
 
-        // m1 turns the sensor head right before the turn, and the head is turned back after it.
+        // m1 turns the sensor head left before the turn, and the head is turned back after it.
         // The 148 ms and 146 ms return pulses differ between directions.
         m1reset();
         m1speed = 0 - sensorspeed;
